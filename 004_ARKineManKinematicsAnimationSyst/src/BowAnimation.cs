@@ -24,7 +24,7 @@ namespace ARKineMan.KinematicsAnimationSystem
             // then undefined.
             var rotationAxis = Vector3.Cross(direction, Vector3.UnitY);
             rotationAxis.Normalize();
-            torso.LinkList[0].Rotate(10, rotationAxis);
+            torso.LinkList[0].RotateLinkAndItsChildren(MathHelper.ToRadians(-10), rotationAxis);
 
             return AnimationState.InProgress;
         }

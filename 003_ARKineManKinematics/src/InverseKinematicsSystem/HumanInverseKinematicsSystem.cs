@@ -240,7 +240,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 case AnimationType.ReachWithLeftArm:
                     {
                         // A plain reach: one IK step per frame on the left arm only. The action
-                        // ends when the step reports no animation.
+                        // ends when the step reports it is finished.
                         _animaState = CCDAlgorithm.MakeStep(_leftArmKinematicChain, endPosition);
                         _animaType = AnimationType.ReachWithLeftArm;
                         break;
@@ -270,7 +270,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             // When any action other than idle finishes, idle starts in the same frame with its
             // state forced to in-progress. That keeps the next check from firing now, and no new
             // decision is taken until idle has played.
-            if (_animaState == AnimationState.NoAnimation && _animaType != AnimationType.Idle)
+            if (_animaState == AnimationState.IsFinished && _animaType != AnimationType.Idle)
             {
                 _animaType = AnimationType.Idle;
                 _animaState = AnimationState.InProgress;
@@ -279,7 +279,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
 
             // Only after idle finishes do both fields drop to NoAnimation. Together with _reached
             // being false, this lets the next call choose a new action.
-            if (_animaState == AnimationState.NoAnimation && _animaType == AnimationType.Idle)
+            if (_animaState == AnimationState.IsFinished && _animaType == AnimationType.Idle)
             {
                 _animaType = AnimationType.NoAnimation;
                 _animaState = AnimationState.NoAnimation;
