@@ -509,6 +509,9 @@ namespace ARKineMan.AugmentedReality
             _showLegend = true;
             _workMode = WorkMode.Passive;
             _canAnimate = false;
+            // The legend is built anew, shown and reading the Passive mode.
+            scene.UIRenderer.Remove2DComponent(_guiPanel);
+            CreateGUI();
             // This builds a new IK system and mesh and attaches them to the ground marker again.
             CreateHumanInverseKinematicsSystem();
 

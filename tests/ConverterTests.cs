@@ -1,0 +1,34 @@
+using ARKineMan.GoblinXNADataConverter;
+using ARKineMan.Kinematics.InverseKinematicsSystem;
+using GoblinXNA.Graphics.Geometry;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+public class ConverterTests
+{
+    [Fact]
+    public void ConvertToVertexPositionNormal_TurnsSixPointsIntoEightTriangles()
+    {
+        HumanInverseKinematicsSystem human = new HumanInverseKinematicsSystem();
+        human.MakeHumanSkelet();
+        VertexPositionColor[] skeleton = human.GetVerticesPositionColor();
+        VertexPositionColor[] link = skeleton[..6];
+        // The point each vertex takes, triangle by triangle.
+        int[] order = { 0, 2, 4, 0, 1, 4, 0, 3, 1, 0, 3, 2, 5, 1, 3, 5, 1, 4, 5, 4, 2, 5, 3, 2 };
+
+        VertexPositionNormal[] vertices = XNA2GoblinDataConverter.ConvertToVertexPositionNormal(link);
+
+        Assert.Equal(24, vertices.Length);
+        for (int i = 0; i < 24; i++)
+        {
+            Vector3 p = link[order[i]].Position;
+            Assert.Equal(new Vector3(p.X, p.Z, -p.Y), vertices[i].Position);
+            Assert.Equal(1f, vertices[i].Normal.Length(), 1e-4f);
+        }
+        Assert.Equal(432, XNA2GoblinDataConverter.ConvertToVertexPositionNormal(skeleton).Length);
+        short[] indices = XNA2GoblinDataConverter.GetIndices();
+        Assert.Equal(432, indices.Length);
+        Assert.All(indices, index => Assert.InRange(index, (short)0, (short)431));
+    }
+}
