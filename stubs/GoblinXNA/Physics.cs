@@ -2,7 +2,7 @@
 // simulated.
 namespace GoblinXNA.Physics
 {
-    public enum ShapeType { Box, Sphere }
+    public enum ShapeType { Sphere }
 
     public class PhysicsProperties
     {

@@ -8,7 +8,7 @@ using GoblinXNA.UI.UI2D;
 
 namespace GoblinXNA.UI
 {
-    public enum HorizontalAlignment { Left, Center, Right }
+    public enum HorizontalAlignment { Left }
 
     public class Border
     { }

@@ -20,12 +20,8 @@ namespace Microsoft.Xna.Framework
 
     public class GameComponent
     {
-        public Game Game { get; }
-
         public GameComponent(Game game)
-        {
-            Game = game;
-        }
+        { }
 
         public virtual void Initialize() { }
         public virtual void Update(GameTime gameTime) { }

@@ -174,7 +174,7 @@ namespace Microsoft.Xna.Framework.Graphics
     /// </summary>
     public class SpriteFont
     {
-        public string FontName { get; }
+        internal string FontName { get; }
 
         internal SpriteFont(string fileName)
         {
