@@ -32,10 +32,14 @@ namespace GoblinXNA.Device.Capture
         public int Width { get; private set; }
         public int Height { get; private set; }
 
+        /// <summary>
+        /// The frame size is read from the resolution's name, such as _640x480.
+        /// </summary>
         public void InitVideoCapture(int videoDeviceID, FrameRate framerate, Resolution resolution, ImageFormat format, bool grayscale)
         {
-            Width = 640;
-            Height = 480;
+            string[] size = resolution.ToString().TrimStart('_').Split('x');
+            Width = int.Parse(size[0]);
+            Height = int.Parse(size[1]);
         }
 
         /// <summary>
