@@ -1,6 +1,8 @@
 // Stand-in for GoblinXNA's models, meshes, materials and lights. Nothing is drawn; each model knows
 // the box it covers in its own space, so the scene can report it.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using GoblinXNA.Graphics.Geometry;
@@ -56,11 +58,18 @@ namespace GoblinXNA.Graphics
         {
             VertexPositionNormal[] vertices = new VertexPositionNormal[_mesh.NumberOfVertices];
             _mesh.VertexBuffer.GetData(vertices);
+            BoxAround(vertices.Select(vertex => vertex.Position), out min, out max);
+        }
+
+        /// <summary>
+        /// The smallest axis-aligned box around the points.
+        /// </summary>
+        internal static void BoxAround(IEnumerable<Vector3> points, out Vector3 min, out Vector3 max)
+        {
             min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             max = -min;
-            foreach (VertexPositionNormal vertex in vertices)
+            foreach (Vector3 p in points)
             {
-                Vector3 p = vertex.Position;
                 min = new Vector3(Math.Min(min.X, p.X), Math.Min(min.Y, p.Y), Math.Min(min.Z, p.Z));
                 max = new Vector3(Math.Max(max.X, p.X), Math.Max(max.Y, p.Y), Math.Max(max.Z, p.Z));
             }

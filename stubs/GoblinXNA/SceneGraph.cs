@@ -137,14 +137,11 @@ namespace GoblinXNA.SceneGraph
         internal override void Describe(StringBuilder line)
         {
             Model.GetBounds(out Vector3 min, out Vector3 max);
-            Vector3 worldMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), worldMax = -worldMin;
+            Vector3[] worldCorners = new Vector3[8];
             for (int corner = 0; corner < 8; corner++)
-            {
-                Vector3 p = Vector3.Transform(new Vector3((corner & 1) == 0 ? min.X : max.X, (corner & 2) == 0 ? min.Y : max.Y,
+                worldCorners[corner] = Vector3.Transform(new Vector3((corner & 1) == 0 ? min.X : max.X, (corner & 2) == 0 ? min.Y : max.Y,
                     (corner & 4) == 0 ? min.Z : max.Z), WorldTransformation);
-                worldMin = new Vector3(Math.Min(worldMin.X, p.X), Math.Min(worldMin.Y, p.Y), Math.Min(worldMin.Z, p.Z));
-                worldMax = new Vector3(Math.Max(worldMax.X, p.X), Math.Max(worldMax.Y, p.Y), Math.Max(worldMax.Z, p.Z));
-            }
+            PrimitiveModel.BoxAround(worldCorners, out Vector3 worldMin, out Vector3 worldMax);
             line.Append(" | ").Append(Name).Append(' ').Append(Format(worldMin)).Append('-').Append(Format(worldMax));
         }
 
