@@ -13,19 +13,21 @@ public class AnimationSystemTests
         return MathHelper.ToDegrees((float)Math.Acos(Vector3.Dot(direction, Vector3.UnitY)));
     }
 
-    [Fact]
-    public void Bow_LeansTheTorsoTenDegreesAStepUntilPastEighty()
+    [Theory]
+    [InlineData(20f)]
+    [InlineData(0f)]    // exactly upright
+    public void Bow_LeansTheTorsoTenDegreesAStepUntilPastEighty(float lean)
     {
-        Vector3 top = new Vector3((float)Math.Sin(MathHelper.ToRadians(20)), (float)Math.Cos(MathHelper.ToRadians(20)), 0) * 10;
+        Vector3 top = new Vector3((float)Math.Sin(MathHelper.ToRadians(lean)), (float)Math.Cos(MathHelper.ToRadians(lean)), 0) * 10;
         Link torso = new Link(Vector3.Zero, top, Vector3.Zero, top, LinkType.Root);
         KinematicsChain empty = new KinematicsChain();
         KineAnimaSys animationSystem = new KineAnimaSys(empty, empty, new KinematicsChain(torso), empty, empty, empty);
         animationSystem.SetAnimationType(AnimationType.Bow);
 
-        for (int step = 1; step <= 7; step++)
+        for (float expected = lean + 10f; expected <= 90f; expected += 10f)
         {
             Assert.Equal(AnimationState.InProgress, animationSystem.Animate());
-            Assert.Equal(20f + 10f * step, LeanFromUp(torso), 0.01f);
+            Assert.Equal(expected, LeanFromUp(torso), 0.01f);
         }
         Assert.Equal(AnimationState.IsFinished, animationSystem.Animate());
         Assert.Equal(90f, LeanFromUp(torso), 0.01f);

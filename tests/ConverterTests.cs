@@ -26,7 +26,20 @@ public class ConverterTests
             Assert.Equal(new Vector3(p.X, p.Z, -p.Y), vertices[i].Position);
             Assert.Equal(1f, vertices[i].Normal.Length(), 1e-4f);
         }
-        Assert.Equal(432, XNA2GoblinDataConverter.ConvertToVertexPositionNormal(skeleton).Length);
+        // Every triangle's normal, turned into the Goblin axes with it, points out of its shape.
+        VertexPositionNormal[] all = XNA2GoblinDataConverter.ConvertToVertexPositionNormal(skeleton);
+        Assert.Equal(432, all.Length);
+        for (int shape = 0; shape < 18; shape++)
+        {
+            Vector3 centre = Vector3.Zero;
+            for (int i = 0; i < 24; i++)
+                centre += all[shape * 24 + i].Position / 24;
+            for (int i = shape * 24; i < shape * 24 + 24; i += 3)
+            {
+                Vector3 triangleCentre = (all[i].Position + all[i + 1].Position + all[i + 2].Position) / 3;
+                Assert.True(Vector3.Dot(all[i].Normal, triangleCentre - centre) > 0, "shape " + shape + ", vertex " + i);
+            }
+        }
         short[] indices = XNA2GoblinDataConverter.GetIndices();
         Assert.Equal(432, indices.Length);
         Assert.All(indices, index => Assert.InRange(index, (short)0, (short)431));

@@ -320,6 +320,8 @@ namespace ARKineMan.AugmentedReality
                 432, BufferUsage.None);
             humanMesh.IndexBuffer.SetData(XNA2GoblinDataConverter.GetIndices());
             
+            // The last frame's model is released with its buffers before the new one takes its place.
+            this._humanGeometryNode.Model.Dispose();
             this._humanGeometryNode.Model = new PrimitiveModel(humanMesh);
         }
         /// <summary>

@@ -93,24 +93,33 @@ namespace ARKineMan.GoblinXNADataConverter {
             frontside.Normalize(); backside.Normalize(); rightside.Normalize(); leftside.Normalize();
             bottomside.Normalize(); topside.Normalize(); side7.Normalize(); side8.Normalize();
 
+            // The draw points run round the link one way or the other, depending on where the link
+            // pointed when it was built. When the front normal points toward the far joint, into
+            // the shape, every normal is flipped.
+            if (Vector3.Dot(frontside, returnArray[12].Position - returnArray[00].Position) > 0)
+            {
+                frontside = -frontside; backside = -backside; rightside = -rightside; leftside = -leftside;
+                bottomside = -bottomside; topside = -topside; side7 = -side7; side8 = -side8;
+            }
+
             #endregion
             #region Switching the normal-data
             for (int i = 00; i < 03; ++i)
                 returnArray[i].Normal = frontside;
 
-            // The back and right normals are negated, so they point opposite to what their vertex
-            // order gives.
+            // The back, left, bottom and last triangles run the other way round the shape, so their
+            // normals are negated to point outward like the others.
             for (int i = 03; i < 06; ++i)
                 returnArray[i].Normal = -backside;
 
             for (int i = 06; i < 09; ++i)
-                returnArray[i].Normal = leftside;
+                returnArray[i].Normal = -leftside;
 
             for (int i = 09; i < 12; ++i)
-                returnArray[i].Normal = -rightside;
+                returnArray[i].Normal = rightside;
 
             for (int i = 12; i < 15; ++i)
-                returnArray[i].Normal = bottomside;
+                returnArray[i].Normal = -bottomside;
 
             for (int i = 15; i < 18; ++i)
                 returnArray[i].Normal = topside;
@@ -119,10 +128,11 @@ namespace ARKineMan.GoblinXNADataConverter {
                 returnArray[i].Normal = side7;
 
             for (int i = 21; i < 24; ++i)
-                returnArray[i].Normal = side8;
+                returnArray[i].Normal = -side8;
             #endregion
 
-            // The normals are computed before the axis change, from the original positions.
+            // The normals are computed before the axis change, from the original positions, and
+            // turned with them.
             return ConvertToGoblinCoordinateSystem(returnArray);
         }
 
@@ -146,11 +156,11 @@ namespace ARKineMan.GoblinXNADataConverter {
         private static VertexPositionNormal SwitchYAndZ(VertexPositionNormal vertex)
         {
             VertexPositionNormal returnValue = new VertexPositionNormal();
-            // (x, y, z) becomes (x, z, -y). For example, (1, 2, 3) becomes (1, 3, -2). Only the
-            // position is changed here; the normal is copied unchanged.
+            // (x, y, z) becomes (x, z, -y). For example, (1, 2, 3) becomes (1, 3, -2). The normal
+            // turns the same way, so it stays on its triangle.
             Vector3 newPos = new Vector3(vertex.Position.X, vertex.Position.Z, -vertex.Position.Y);
             returnValue.Position = newPos;
-            returnValue.Normal = vertex.Normal;
+            returnValue.Normal = new Vector3(vertex.Normal.X, vertex.Normal.Z, -vertex.Normal.Y);
             return returnValue;
         }
 

@@ -20,9 +20,11 @@ namespace ARKineMan.KinematicsAnimationSystem
             if (MathHelper.ToDegrees(rotationAngle) > 80)
                 return AnimationState.IsFinished;
 
-            // Zero when the link is exactly upright or exactly inverted, so the normalized axis is
-            // then undefined.
+            // Zero when the link is exactly upright or exactly inverted. An upright link then bows
+            // toward +Z, the way the figure faces.
             var rotationAxis = Vector3.Cross(direction, Vector3.UnitY);
+            if (rotationAxis == Vector3.Zero)
+                rotationAxis = -Vector3.UnitX;
             rotationAxis.Normalize();
             torso.LinkList[0].RotateLinkAndItsChildren(MathHelper.ToRadians(-10), rotationAxis);
 
@@ -33,9 +35,8 @@ namespace ARKineMan.KinematicsAnimationSystem
         {
             firstVector.Normalize();
             secondVector.Normalize();
-            // Dot is clamped by nothing; rounding just above 1 makes Acos return NaN, which fails
-            // the comparison.
-            return (float) Math.Acos(Vector3.Dot(firstVector, secondVector));
+            // The dot product is clamped, since rounding just above 1 would make Acos return NaN.
+            return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
         }
     }
 }

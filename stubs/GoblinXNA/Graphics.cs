@@ -52,6 +52,17 @@ namespace GoblinXNA.Graphics
         { }
 
         /// <summary>
+        /// Releases the mesh's declaration and buffers.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_mesh == null) return;
+            _mesh.VertexDeclaration.Dispose();
+            _mesh.VertexBuffer.Dispose();
+            _mesh.IndexBuffer.Dispose();
+        }
+
+        /// <summary>
         /// The smallest box around the mesh's first NumberOfVertices vertices.
         /// </summary>
         internal virtual void GetBounds(out Vector3 min, out Vector3 max)

@@ -1,6 +1,6 @@
 // Stand-in for the XNA Framework 3.1 graphics API: a plain renderer that draws nothing. Buffers keep
 // the data they are given, and DrawUserIndexedPrimitives checks its arguments as a device does and
-// throws on bad ones.
+// throws on bad ones. A disposed effect, buffer or declaration throws when it is used.
 using System;
 using System.Xml.Linq;
 
@@ -53,38 +53,54 @@ namespace Microsoft.Xna.Framework.Graphics
         public int Width, Height;
     }
 
-    public class VertexDeclaration
+    /// <summary>
+    /// A resource made on the device, which may no longer be used once disposed.
+    /// </summary>
+    public abstract class GraphicsResource : IDisposable
+    {
+        private bool _isDisposed;
+
+        public void Dispose() { _isDisposed = true; }
+
+        internal void ThrowIfDisposed()
+        {
+            if (_isDisposed) throw new ObjectDisposedException(GetType().Name);
+        }
+    }
+
+    public class VertexDeclaration : GraphicsResource
     {
         public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements)
         { }
     }
 
-    public class VertexBuffer
+    public class VertexBuffer : GraphicsResource
     {
         private Array _data;
 
         public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage)
         { }
 
-        public void SetData<T>(T[] data) where T : struct { _data = (T[])data.Clone(); }
+        public void SetData<T>(T[] data) where T : struct { ThrowIfDisposed(); _data = (T[])data.Clone(); }
 
         /// <summary>
         /// Copies the kept data into the given array, as far as both reach.
         /// </summary>
         public void GetData<T>(T[] data) where T : struct
         {
+            ThrowIfDisposed();
             if (_data != null) Array.Copy(_data, data, Math.Min(_data.Length, data.Length));
         }
     }
 
-    public class IndexBuffer
+    public class IndexBuffer : GraphicsResource
     {
         private Array _data;
 
         public IndexBuffer(GraphicsDevice graphicsDevice, Type indexType, int elementCount, BufferUsage usage)
         { }
 
-        public void SetData<T>(T[] data) where T : struct { _data = (T[])data.Clone(); }
+        public void SetData<T>(T[] data) where T : struct { ThrowIfDisposed(); _data = (T[])data.Clone(); }
     }
 
     public class VertexStream
@@ -102,15 +118,16 @@ namespace Microsoft.Xna.Framework.Graphics
         { }
 
         /// <summary>
-        /// Draws nothing, but throws where a device would: no vertex declaration set, too few
-        /// indices from indexOffset for primitiveCount primitives, a vertex range outside
-        /// vertexData, or an index outside 0..numVertices - 1.
+        /// Draws nothing, but throws where a device would: no vertex declaration set or a disposed
+        /// one, too few indices from indexOffset for primitiveCount primitives, a vertex range
+        /// outside vertexData, or an index outside 0..numVertices - 1.
         /// </summary>
         public void DrawUserIndexedPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int numVertices,
             short[] indexData, int indexOffset, int primitiveCount) where T : struct
         {
             if (VertexDeclaration == null)
                 throw new InvalidOperationException("A vertex declaration must be set on the device before drawing.");
+            VertexDeclaration.ThrowIfDisposed();
             int indexCount = primitiveCount * (primitiveType == PrimitiveType.LineList ? 2 : 3);
             if (primitiveCount <= 0 || indexOffset < 0 || indexOffset + indexCount > indexData.Length)
                 throw new ArgumentOutOfRangeException(nameof(primitiveCount), "The index data holds fewer indices than the primitive count needs.");
@@ -146,7 +163,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public Vector3 SpecularColor { get; set; }
     }
 
-    public class BasicEffect
+    public class BasicEffect : GraphicsResource
     {
         public float Alpha { get; set; }
         public Vector3 DiffuseColor { get; set; }
@@ -165,7 +182,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public BasicEffect(GraphicsDevice device, EffectPool effectPool)
         { }
 
-        public void Begin() { }
+        public void Begin() { ThrowIfDisposed(); }
         public void End() { }
     }
 

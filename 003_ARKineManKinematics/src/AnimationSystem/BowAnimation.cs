@@ -15,8 +15,8 @@ namespace ARKineMan.Kinematics.AnimationSystem
             // The axis is recomputed on every call from the pelvis ends, so it follows the figure
             // if the figure moves.
             InitializeRotationAxis(leftPelvisPart, rightPelvisPart);
-            // This measures from the second joint to the first joint, so an upright torso reads
-            // near 180 degrees against Y.
+            // This measures from the second joint (the neck) to the first (the hip). Y grows
+            // downward in the figure, so an upright torso reads near 0 degrees against Y.
             float angle = GetRotationAngle(torso.LinkList[0].FirstJoint.WorldPosition - torso.LinkList[0].SecondJoint.WorldPosition, Vector3.UnitY);
 
             // Each call tips the torso 3 degrees until the measured angle passes 100 degrees.
@@ -37,7 +37,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             firstVector.Normalize();
             secondVector.Normalize();
 
-            return (float)Math.Acos(Vector3.Dot(firstVector, secondVector));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
         }
 
         private static void InitializeRotationAxis(KinematicsChain leftPelvisPart, KinematicsChain rightPelvisPart)

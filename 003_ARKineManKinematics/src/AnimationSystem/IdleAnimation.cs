@@ -126,7 +126,7 @@ internal static class IdleAnimation
     private static void GetTorsoToIdlePosition()
     {
         // The torso tilts about the line between the two pelvis joints, not about the cross
-        // product used for the limbs.
+        // product used for the limbs, in the sense that brings it back upright.
         var rotationAxis = GetTorsoRotationAxis(_leftPelvisPart, _rightPelvisPart);
 
         var originalRotationAngle = GetRotationAngle(
@@ -312,8 +312,7 @@ internal static class IdleAnimation
 
         axis = arm.LinkList[1].SecondJoint.WorldPosition - arm.LinkList[1].FirstJoint.WorldPosition;
         var deg = MathHelper.ToDegrees(GetRotationAngle(axis, Vector3.Up));
-        // This reads degrees, the angle from before the rotation, not the new deg.
-        if (degrees < 17.5f) ReturnLowerArmToFinalPosition(arm);
+        if (deg < 17.5f) ReturnLowerArmToFinalPosition(arm);
     }
 
     private static void ReturnFistToIdlePosition(KinematicsChain arm)
@@ -367,9 +366,9 @@ internal static class IdleAnimation
         firstVector.Normalize();
         secondVector.Normalize();
 
-        // Acos returns 0 to pi. A dot product that rounds just above 1 gives NaN, and a
-        // zero-length input normalizes to NaN.
-        return (float) Math.Acos((double) Vector3.Dot(firstVector, secondVector));
+        // Acos returns 0 to pi. The dot product is clamped, since rounding can push it just past
+        // 1; a zero-length input still normalizes to NaN.
+        return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
     }
 
     private static Vector3 GetTorsoRotationAxis(KinematicsChain leftPelvisPart, KinematicsChain rightPelvisPart)
@@ -377,6 +376,10 @@ internal static class IdleAnimation
         var axis = rightPelvisPart.LinkList[0].SecondJoint.WorldPosition -
                    leftPelvisPart.LinkList[0].SecondJoint.WorldPosition;
         axis.Normalize();
+        // A positive turn must bring the torso toward upright, so the axis is reversed when the
+        // torso leans the other way.
+        if (Vector3.Dot(Vector3.Cross(_torso.LinkList[0].FirstJoint.WorldPosition - _torso.LinkList[0].SecondJoint.WorldPosition, Vector3.UnitY), axis) < 0)
+            axis = -axis;
         return axis;
     }
 }

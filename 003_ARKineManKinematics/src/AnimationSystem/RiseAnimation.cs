@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace ARKineMan.Kinematics.AnimationSystem
 {
     /// <summary>
-    /// Static; straightens the torso back to vertical by 3 degrees per frame about the hip line.
+    /// Static; straightens the torso back to vertical by up to 3 degrees per frame about the hip line.
     /// </summary>
     static class RiseAnimation
     {
@@ -15,19 +15,21 @@ namespace ARKineMan.Kinematics.AnimationSystem
 
         public static AnimationState Animate(KinematicsChain torso, KinematicsChain leftPelvisPart, KinematicsChain rightPelvisPart)
         {
-            // The axis is captured only once for the process and is never reset, so later rises
-            // reuse the first hip orientation.
+            // The axis is captured on the first call of each rise, from the hips as they are then.
             if (!_initialized)
                 InitializeRotationAxis(leftPelvisPart, rightPelvisPart);
             
             float rotationAngle = GetRotationAngle(torso.LinkList[0].FirstJoint.WorldPosition - torso.LinkList[0].SecondJoint.WorldPosition , Vector3.UnitY);
             
-            // The 0.5-degree finish window is smaller than the 3-degree step, so the rise ends
-            // only if a step lands inside it.
+            // Reaching the end clears the flag so the axis is set again next time.
             if (MathHelper.ToDegrees(rotationAngle) < 0.5f)
+            {
+                _initialized = false;
                 return AnimationState.IsFinished;
+            }
 
-            torso.LinkList[0].RotateLinkAndItsChildren(MathHelper.ToRadians(3f), _rotationAxis);
+            // The last step is cut to what is left, so it lands inside the 0.5-degree window.
+            torso.LinkList[0].RotateLinkAndItsChildren(Math.Min(MathHelper.ToRadians(3f), rotationAngle), _rotationAxis);
             return AnimationState.InProgress;
         }
 
@@ -36,7 +38,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             firstVector.Normalize();
             secondVector.Normalize();
 
-            return (float)Math.Acos((double)Vector3.Dot(firstVector, secondVector));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
         }
 
         private static void InitializeRotationAxis(KinematicsChain leftPelvisPart, KinematicsChain rightPelvisPart)

@@ -42,8 +42,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
         private static bool _endAnimation = false;
         /// <summary>
         /// 9999 means "no previous angle recorded" for IsBodyAligned. StopAnimation and Initialize
-        /// reset it to 0, not 9999, so the next IsBodyAligned call compares against 0 instead of
-        /// seeding from the current angle.
+        /// reset it to 9999, so the next IsBodyAligned call seeds it from the current angle.
         /// </summary>
         private static float _tempLastAngle = 9999f;
 
@@ -86,12 +85,10 @@ namespace ARKineMan.Kinematics.AnimationSystem
             Vector3 vectorToEndPosition = GetVectorToEndPosition(endPosition);
             float rotationAngle = GetRotationAngle(directionVector, vectorToEndPosition);
             // Within 10 degrees the figure counts as already facing the target, so no leg is
-            // swung. _endAnimation is set here, but the stage returns to Default, so the next
-            // rotate call goes through Initialize.
+            // swung, and everything is reset for the next rotation.
             if (MathHelper.ToDegrees(rotationAngle) <= 10f)
             {
-                _rotAnimationStage = RotateAnimationStage.Default;
-                _endAnimation = true;
+                Initialize();
                 return AnimationState.IsFinished;
             }
 
@@ -118,7 +115,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             _rotAnimationStage = RotateAnimationStage.Default;
             _endPosition = new Vector3(9999f, 9999f, 9999f);
             _initialDirectionVector = new Vector3(9999f, 9999f, 9999f);
-            _tempLastAngle = 0f;
+            _tempLastAngle = 9999f;
             _endAnimation = false;
         }
 
@@ -366,21 +363,20 @@ namespace ARKineMan.Kinematics.AnimationSystem
         }
 
         /// <summary>
-        /// Full reset after a finished rotation. _endPosition becomes zero rather than 9999, so the
-        /// next call with a real target fails the X == 9999 check; the mismatch branch then stops
-        /// and reports IsFinished before that target is captured.
+        /// Full reset after a finished rotation. _endPosition goes back to 9999, so the next call
+        /// captures its target.
         /// </summary>
         private static void Initialize()
         {
             _initialDirectionVector = Vector3.Zero;
-            _endPosition = Vector3.Zero;
+            _endPosition = new Vector3(9999f, 9999f, 9999f);
 
             _rotAnimationStage = RotateAnimationStage.Default;
             _timeoutTimer = 0;
             _endAnimation = false;
             _legRotationIterator = 0;
 
-            _tempLastAngle = 0f;
+            _tempLastAngle = 9999f;
         }
 
 
@@ -396,15 +392,15 @@ namespace ARKineMan.Kinematics.AnimationSystem
         }
 
         /// <summary>
-        /// Unsigned angle in radians, 0..pi. It cannot tell left from right. A dot product just
-        /// outside [-1, 1] from rounding makes Acos return NaN, which fails every &lt;= comparison.
+        /// Unsigned angle in radians, 0..pi. It cannot tell left from right. The dot product is
+        /// clamped to [-1, 1], since rounding can push it just outside, where Acos returns NaN.
         /// </summary>
         private static float GetRotationAngle(Vector3 firstVector, Vector3 secondVector)
         {
             firstVector.Normalize();
             secondVector.Normalize();
 
-            return (float)Math.Acos((double)Vector3.Dot(firstVector, secondVector));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
         }
 
         /// <summary>
@@ -445,9 +441,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             rotationAxis.Normalize();
 
             #region Translation of pelvis part
-            // The old position is read from the left pelvis part, while the right pelvis part is
-            // the one rotated. The resulting translation therefore mixes the two parts.
-            Vector3 oldPosition = _leftPelvisPart.LinkList[0].FirstJoint.WorldPosition;
+            Vector3 oldPosition = _rightPelvisPart.LinkList[0].FirstJoint.WorldPosition;
             _rightPelvisPart.LinkList[0].RotateAroundSecondJoint(MathHelper.ToRadians(angle), rotationAxis);
             Vector3 newPosition = _rightPelvisPart.LinkList[0].FirstJoint.WorldPosition;
             Vector3 translationVector = newPosition - oldPosition;

@@ -80,8 +80,8 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 Vector3 currentDirectionVector           = GetDirectionVector();
 
                 // вычислить угол. Тот же способ что выше
-                float _angleInDegrees                    = GetRotationAngle( directionVector, unitVectorToEndPosition );
-                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( rotationAngle );
+                float _angleInDegrees                    = GetRotationAngle( currentDirectionVector, unitVectorToEndPosition );
+                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( _angleInDegrees );
 
                 // проверка на завершение поворота
                 if ( rotationAngleInDegreesCurrent < 14 )
@@ -101,8 +101,8 @@ namespace ARKineMan.Kinematics.AnimationSystem
 
                 Vector3 currentDirectionVector = GetDirectionVector();
 
-                float _angleInDegrees = GetRotationAngle( directionVector, unitVectorToEndPosition );
-                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( rotationAngle );
+                float _angleInDegrees = GetRotationAngle( currentDirectionVector, unitVectorToEndPosition );
+                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( _angleInDegrees );
 
                 if ( rotationAngleInDegreesCurrent < 14 )
                 {
@@ -154,12 +154,12 @@ namespace ARKineMan.Kinematics.AnimationSystem
         private static Vector3 GetVectorToEndPosition( Vector3 endPosition )
         {
             Vector3 position   = endPosition;
-            // The target is moved to one unit above the torso root's height, so the vector to it
-            // has a fixed vertical part of 1 before normalizing.
-            position.Y         = _torso.LinkList[0].FirstJoint.WorldPosition.Y + 1;
+            // The target is moved to the torso root's height, so the vector to it is horizontal
+            // like the facing vector.
+            position.Y         = _torso.LinkList[0].FirstJoint.WorldPosition.Y;
             Vector3 value      = position - _torso.LinkList[0].FirstJoint.WorldPosition;
-            // When the target lies directly above or below the torso root the horizontal part is
-            // zero and the result points straight up.
+            // When the target lies directly above or below the torso root the vector is zero and
+            // normalizing it yields NaN components.
             value.Normalize();
 
             return value;

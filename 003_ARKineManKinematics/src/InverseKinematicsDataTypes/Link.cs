@@ -138,13 +138,14 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
         }
 
         /// <summary>
-        /// Only the first joint and the draw points move. Both joints' RelativePosition values stay
-        /// as they were.
+        /// Only the first joint and the draw points move. The second joint's RelativePosition is
+        /// set to its new offset from the first joint, so later rotations keep the new direction.
         /// </summary>
         public void RotateAroundSecondJoint(float rotationAngle, Vector3 rotationAxis)
         {
             // Rotate first joint Around second joint
             RotateFirstJoint(rotationAngle, rotationAxis);
+            SecondJoint.RelativePosition = SecondJoint.WorldPosition - FirstJoint.WorldPosition;
             // Rotate second draw points
             RotateSecondaryDrawPoints2(rotationAngle, rotationAxis);
 

@@ -117,10 +117,11 @@ internal class CCDAlgorithm
             var angle = GetRotationAngle(endPointLink00, goalPointLink00);
             var r = MathHelper.ToDegrees(angle);
             // The comparison needs an exact 0 or 180 degrees; the cross product would be zero
-            // there and give no usable axis.
+            // there and give no usable axis, so this link stays and its parent takes the step.
             if (r == 0 || r == 180)
             {
                 _endAlgorithm = true;
+                if (newLink.Type != LinkType.Root) CalculateNewLinkPosition(newLink.ParentLink);
             }
             else
             {
@@ -147,6 +148,6 @@ internal class CCDAlgorithm
         firstVector.Normalize();
         secondVector.Normalize();
 
-        return (float) Math.Acos((double) Vector3.Dot(firstVector, secondVector));
+        return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
     }
 }

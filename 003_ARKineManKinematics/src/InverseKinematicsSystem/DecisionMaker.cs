@@ -408,14 +408,14 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         }
 
         /// <summary>
-        /// Inputs must not be zero-length. Rounding can push the dot product just past ±1, and then
-        /// Acos returns NaN.
+        /// Inputs must not be zero-length. The dot product is clamped to ±1, since rounding can push
+        /// it just past, where Acos returns NaN.
         /// </summary>
         private float GetRotationAngle(Vector3 firstVector, Vector3 secondVector)
         {
             firstVector.Normalize();
             secondVector.Normalize();
-            return (float)Math.Acos(Vector3.Dot(firstVector, secondVector));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
         }
 
         private Vector3 GetVectorToEndPosition(Vector3 endPosition)

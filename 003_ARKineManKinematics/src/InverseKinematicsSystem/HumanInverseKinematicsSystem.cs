@@ -31,6 +31,8 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         private GraphicsDevice _graphicsDevice;
         private GraphicsDeviceManager _graphicsDeviceManager;
         private BasicEffect _basicEffect;
+        private VertexBuffer _vertexBuffer;
+        private VertexDeclaration _vertexDeclaration;
         private Vector3 _directionVector;
 
         private AnimationState _animaState = AnimationState.NoAnimation;
@@ -977,9 +979,21 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             // in pixel coordinates.
             var projection = Matrix.CreateOrthographicOffCenter(0, this._graphicsDevice.Viewport.Width, this._graphicsDevice.Viewport.Height, 0, 1, 1000);
 
+            // The previous draw's effect, buffer and declaration are released before new ones are
+            // built.
+            if (this._basicEffect != null)
+            {
+                this._basicEffect.Dispose();
+                this._vertexBuffer.Dispose();
+                this._vertexDeclaration.Dispose();
+            }
+            // Every vertex takes the chain colour, which the white diffuse colour leaves as it is.
+            for (int i = 0; i < vAll.Length; i++)
+                vAll[i].Color = this._color;
+
             this._basicEffect = new BasicEffect(device.GraphicsDevice, null);
             this._basicEffect.Alpha = 1.0f;
-            this._basicEffect.DiffuseColor = new Vector3(1.0f, 0.0f, 1.0f);
+            this._basicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
             this._basicEffect.SpecularColor = new Vector3(0.25f, 0.25f, 0.25f);
             this._basicEffect.SpecularPower = 5.0f;
             this._basicEffect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);
@@ -992,19 +1006,20 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             this._basicEffect.DirectionalLight1.DiffuseColor = new Vector3(0.5f, 0.5f, 0.5f);
             this._basicEffect.DirectionalLight1.Direction = Vector3.Normalize(new Vector3(-1.0f, -1.0f, 1.0f));
             this._basicEffect.DirectionalLight1.SpecularColor = new Vector3(0.5f, 0.5f, 0.5f);
-            this._basicEffect.LightingEnabled = true;
+            // The lines carry no normals, so they are drawn unlit.
+            this._basicEffect.LightingEnabled = false;
             this._basicEffect.World = world;
             this._basicEffect.View = view;
             this._basicEffect.Projection = projection;
 
-            VertexBuffer vertexBuffer = new VertexBuffer(
+            this._vertexBuffer = new VertexBuffer(
                 device.GraphicsDevice, 
                 VertexPositionColor.SizeInBytes * vAll.Length, 
                 BufferUsage.None);
-            vertexBuffer.SetData<VertexPositionColor>(vAll);
-            VertexDeclaration vertexDeclaration = new VertexDeclaration(device.GraphicsDevice, VertexPositionColor.VertexElements);
-            device.GraphicsDevice.VertexDeclaration = vertexDeclaration;
-            device.GraphicsDevice.Vertices[0].SetSource(vertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
+            this._vertexBuffer.SetData<VertexPositionColor>(vAll);
+            this._vertexDeclaration = new VertexDeclaration(device.GraphicsDevice, VertexPositionColor.VertexElements);
+            device.GraphicsDevice.VertexDeclaration = this._vertexDeclaration;
+            device.GraphicsDevice.Vertices[0].SetSource(this._vertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
         }
         #endregion
         #region making skelet

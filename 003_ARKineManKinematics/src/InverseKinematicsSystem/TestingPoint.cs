@@ -16,6 +16,8 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         private GraphicsDevice        _graphicsDevice;
         private GraphicsDeviceManager _graphicsDeviceManager;
         private BasicEffect           _basicEffect;
+        private VertexBuffer          _vertexBuffer;
+        private VertexDeclaration     _vertexDeclaration;
         private List< Vector3 >       _auxiliaryPointsForDrawing;
 
         #endregion
@@ -173,12 +175,18 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                                                     0, 1, 1000 );
 
             // A new effect, vertex buffer and declaration are built on every Draw call, not
-            // reused.
+            // reused, so the previous ones are released first.
+            if ( _basicEffect != null )
+            {
+                _basicEffect.Dispose();
+                _vertexBuffer.Dispose();
+                _vertexDeclaration.Dispose();
+            }
             _basicEffect                           = new BasicEffect( manager.GraphicsDevice, null );
             _basicEffect.Alpha                     = 1.0f;
             // Vertex colours are switched on in Draw, and the lines come from the colour set on
-            // each vertex.
-            _basicEffect.DiffuseColor              = new Vector3( 1, 0, 1 );
+            // each vertex, which the white diffuse colour leaves as it is.
+            _basicEffect.DiffuseColor              = new Vector3( 1, 1, 1 );
             _basicEffect.SpecularColor             = new Vector3( 0.25f, 0.25f, 0.25f );
             _basicEffect.SpecularPower             = 5.0f;
             _basicEffect.AmbientLightColor         = new Vector3( 0.75f, 0.75f, 0.75f );
@@ -190,24 +198,25 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             _basicEffect.DirectionalLight1.DiffuseColor                                 = new Vector3( 0.5f, 0.5f, 0.5f );
             _basicEffect.DirectionalLight1.Direction                                    = Vector3.Normalize( new Vector3( -1, -1, 1 ) );
             _basicEffect.DirectionalLight1.SpecularColor                                = new Vector3( 0.5f, 0.5f, 0.5f );
-            _basicEffect.LightingEnabled                                                = true;
+            // The lines carry no normals, so they are drawn unlit.
+            _basicEffect.LightingEnabled                                                = false;
             _basicEffect.World                                                          = world;
             _basicEffect.View                                                           = view;
             _basicEffect.Projection                                                     = projection;
 
             // создаем вертекс буфер и устанавливаем для device
-            var vb = new VertexBuffer( manager.GraphicsDevice,
+            _vertexBuffer = new VertexBuffer( manager.GraphicsDevice,
                                        VertexPositionColor.SizeInBytes*(vAll.Length),
                                        BufferUsage.None );
-            vb.SetData( vAll );
+            _vertexBuffer.SetData( vAll );
 
             // декларируем вертексы
-            var vd = new VertexDeclaration( manager.GraphicsDevice,
+            _vertexDeclaration = new VertexDeclaration( manager.GraphicsDevice,
                                             VertexPositionColor.VertexElements );
-            manager.GraphicsDevice.VertexDeclaration = vd;
+            manager.GraphicsDevice.VertexDeclaration = _vertexDeclaration;
             // The stride here is taken from VertexPositionNormalTexture, while the buffer holds
             // VertexPositionColor data.
-            manager.GraphicsDevice.Vertices[0].SetSource( vb, 0,
+            manager.GraphicsDevice.Vertices[0].SetSource( _vertexBuffer, 0,
                                                           VertexPositionNormalTexture.SizeInBytes );
 
             // дальше происходит рендеринг в draw методе
