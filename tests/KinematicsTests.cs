@@ -145,8 +145,8 @@ public class KinematicsTests
     {
         Vector3 hip = new Vector3(hipX, 0, hipZ) * 2;
         Link torso = new Link(new Vector3(0, -12, 0), new Vector3(0, -22, 0), Vector3.Zero, new Vector3(0, -10, 0), LinkType.Root);
-        KinematicsChain leftPelvis = new KinematicsChain(new Link(new Vector3(0, -12, 0), new Vector3(0, -12, 0) - hip, Vector3.Zero, -hip, LinkType.Root));
-        KinematicsChain rightPelvis = new KinematicsChain(new Link(new Vector3(0, -12, 0), new Vector3(0, -12, 0) + hip, Vector3.Zero, hip, LinkType.Root));
+        KinematicsChain leftPelvis = Chain(new Vector3(0, -12, 0), new Vector3(0, -12, 0) - hip);
+        KinematicsChain rightPelvis = Chain(new Vector3(0, -12, 0), new Vector3(0, -12, 0) + hip);
         KinematicsChain empty = new KinematicsChain();
         KineAnimaSys animationSystem = new KineAnimaSys(empty, empty, new KinematicsChain(torso), empty, empty, empty, leftPelvis, rightPelvis);
 
@@ -244,11 +244,8 @@ public class KinematicsTests
     [Fact]
     public void RotateLinkAndItsChildren_KeepsEachChildOnItsParent()
     {
-        Link root = new Link(Vector3.Zero, new Vector3(0, 4, 0), Vector3.Zero, new Vector3(0, 4, 0), LinkType.Root);
-        Link middle = new Link(new Vector3(0, 4, 0), new Vector3(0, 8, 0), Vector3.Zero, new Vector3(0, 4, 0), LinkType.Link);
-        Link end = new Link(new Vector3(0, 8, 0), new Vector3(0, 9, 0), Vector3.Zero, new Vector3(0, 1, 0), LinkType.End);
-        root.ChildrenLinks.Add(middle);
-        middle.ChildrenLinks.Add(end);
+        KinematicsChain chain = Chain(Vector3.Zero, new Vector3(0, 4, 0), new Vector3(0, 8, 0), new Vector3(0, 9, 0));
+        Link root = chain.LinkList[0], middle = chain.LinkList[1], end = chain.LinkList[2];
 
         root.RotateLinkAndItsChildren(MathHelper.ToRadians(30), Vector3.UnitZ);
         middle.RotateLinkAndItsChildren(MathHelper.ToRadians(45), Vector3.UnitX);
