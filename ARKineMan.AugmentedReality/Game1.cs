@@ -130,10 +130,8 @@ namespace ARKineMan.AugmentedReality
             IVideoCapture videoCapture = new DirectShowCapture();
             videoCapture.InitVideoCapture(0, FrameRate._30Hz, Resolution._640x480, ImageFormat.R8G8B8_24, false);
             scene.AddVideoCaptureDevice(videoCapture);
-            IMarkerTracker tracker = null;
-
-            tracker = new ALVARMarkerTracker();
-            (tracker as ALVARMarkerTracker).MaxMarkerError = 0.02f;
+            ALVARMarkerTracker tracker = new ALVARMarkerTracker();
+            tracker.MaxMarkerError = 0.02f;
             
             // The camera calibration file and the marker size of 9.0 set the scale of marker
             // space, so scene distances such as the ball offsets are in the same units.
@@ -383,7 +381,7 @@ namespace ARKineMan.AugmentedReality
         {
             KeyboardState keyboardState = Keyboard.GetState();
 
-            if (keyboardState.IsKeyDown((Keys.Escape)))          
+            if (keyboardState.IsKeyDown(Keys.Escape))          
                 this.Exit();
             //handle object movement
             const float movementDistanceDelta = 0.4f;
@@ -393,7 +391,7 @@ namespace ARKineMan.AugmentedReality
             if ((_workMode == WorkMode.Passive && _canAnimate == false) || _workMode == WorkMode.Active ||
                 (HumanInverseKinematicsSystem._reached && _canAnimate))
             {
-                if (keyboardState.IsKeyDown((Keys.W)))
+                if (keyboardState.IsKeyDown(Keys.W))
                 {
                     // Each held key moves the ball 0.4 units per update in marker space, so at 60
                     // updates per second that is 24 units per second. Clearing _reached makes the
@@ -402,31 +400,31 @@ namespace ARKineMan.AugmentedReality
                     _oldKey = Keys.W;
                     HumanInverseKinematicsSystem._reached = false;
                 }
-                if (keyboardState.IsKeyDown((Keys.S)))
+                if (keyboardState.IsKeyDown(Keys.S))
                 {
                     _sphereTransNode.Translation += new Vector3(0, 0, -1) * movementDistanceDelta;
                     _oldKey = Keys.S;
                     HumanInverseKinematicsSystem._reached = false;
                 }
-                if (keyboardState.IsKeyDown((Keys.Up)))
+                if (keyboardState.IsKeyDown(Keys.Up))
                 {
                     _sphereTransNode.Translation += new Vector3(0, 1, 0) * movementDistanceDelta;
                     _oldKey = Keys.Up;
                     HumanInverseKinematicsSystem._reached = false;
                 }
-                if (keyboardState.IsKeyDown((Keys.Down)))
+                if (keyboardState.IsKeyDown(Keys.Down))
                 {
                     _sphereTransNode.Translation += new Vector3(0, -1, 0) * movementDistanceDelta;
                     _oldKey = Keys.Down;
                     HumanInverseKinematicsSystem._reached = false;
                 }
-                if (keyboardState.IsKeyDown((Keys.Left)))
+                if (keyboardState.IsKeyDown(Keys.Left))
                 {
                     _sphereTransNode.Translation += new Vector3(-1, 0, 0) * movementDistanceDelta;
                     _oldKey = Keys.Left;
                     HumanInverseKinematicsSystem._reached = false;
                 }
-                if (keyboardState.IsKeyDown((Keys.Right)))
+                if (keyboardState.IsKeyDown(Keys.Right))
                 {
                     _sphereTransNode.Translation += new Vector3(1, 0, 0) * movementDistanceDelta;
                     _oldKey = Keys.Right;
@@ -434,7 +432,7 @@ namespace ARKineMan.AugmentedReality
                 }
             }
             //handle toggle active/passive mode
-            if (keyboardState.IsKeyDown((Keys.I)) && _oldKey != Keys.I)
+            if (keyboardState.IsKeyDown(Keys.I) && _oldKey != Keys.I)
             {
                 switch (_workMode)
                 {
@@ -464,7 +462,7 @@ namespace ARKineMan.AugmentedReality
                 _oldKey = Keys.I;
             }
             //handle toggle help panel
-            if (keyboardState.IsKeyDown((Keys.L)) && _oldKey != Keys.L)
+            if (keyboardState.IsKeyDown(Keys.L) && _oldKey != Keys.L)
             {
                 if (_showLegend == false)
                 {
@@ -484,14 +482,14 @@ namespace ARKineMan.AugmentedReality
                 _oldKey = Keys.L;
             }
             //reset
-            if (keyboardState.IsKeyDown((Keys.R)) && _oldKey != Keys.R)
+            if (keyboardState.IsKeyDown(Keys.R) && _oldKey != Keys.R)
             {
                 ResetAll();                
                 _oldKey = Keys.R;
             }
             // A passive reach can start only from the idle pose, so Space is ignored while the
             // figure is still reaching or returning.
-            if (keyboardState.IsKeyDown((Keys.Space)) && _oldKey != Keys.Space 
+            if (keyboardState.IsKeyDown(Keys.Space) && _oldKey != Keys.Space 
                     && _workMode == WorkMode.Passive && HumanInverseKinematicsSystem._inIdlePosition == true)
             {
                 _canAnimate = true;

@@ -36,7 +36,7 @@ namespace ARKineMan.KinematicsAnimationSystem
             firstVector.Normalize();
             secondVector.Normalize();
             // The dot product is clamped, since rounding just above 1 would make Acos return NaN.
-            return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
+            return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(firstVector, secondVector))));
         }
     }
 }

@@ -368,7 +368,7 @@ internal static class IdleAnimation
 
         // Acos returns 0 to pi. The dot product is clamped, since rounding can push it just past
         // 1; a zero-length input still normalizes to NaN.
-        return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
+        return (float) Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(firstVector, secondVector))));
     }
 
     private static Vector3 GetTorsoRotationAxis(KinematicsChain leftPelvisPart, KinematicsChain rightPelvisPart)

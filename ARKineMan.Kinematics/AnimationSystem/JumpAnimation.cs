@@ -189,7 +189,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
 
             // Acos of the dot product of unit vectors gives 0 to pi radians. It has no sign, so it
             // cannot tell which side the vector leans to.
-            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(firstVector, secondVector))));
         }
 
 

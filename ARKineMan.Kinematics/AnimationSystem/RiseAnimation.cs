@@ -38,7 +38,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             firstVector.Normalize();
             secondVector.Normalize();
 
-            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(firstVector, secondVector))));
         }
 
         private static void InitializeRotationAxis(KinematicsChain leftPelvisPart, KinematicsChain rightPelvisPart)

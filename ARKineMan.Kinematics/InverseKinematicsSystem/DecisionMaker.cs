@@ -415,7 +415,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         {
             firstVector.Normalize();
             secondVector.Normalize();
-            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, (double)Vector3.Dot(firstVector, secondVector))));
+            return (float)Math.Acos(Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(firstVector, secondVector))));
         }
 
         private Vector3 GetVectorToEndPosition(Vector3 endPosition)

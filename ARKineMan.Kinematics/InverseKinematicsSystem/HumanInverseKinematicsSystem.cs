@@ -491,7 +491,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 // The extra 180° turn about Z flips the image. The skeleton is built with head
                 // toward negative Y (feet at 0, head top at -25), so without it the figure would
                 // appear upside down.
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -538,7 +538,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -583,7 +583,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -628,7 +628,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -673,7 +673,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -718,7 +718,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -763,7 +763,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -808,7 +808,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -854,7 +854,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -900,7 +900,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 SetupDrawData(data);
 
                 this._basicEffect.View = cameraViewMatrix;
-                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+                this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
                 this._basicEffect.World = Matrix.Identity;
 
                 this._basicEffect.VertexColorEnabled = true;
@@ -942,7 +942,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             SetupDrawData(data);
 
             this._basicEffect.View = cameraViewMatrix;
-            this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ((float)Math.PI);
+            this._basicEffect.Projection = cameraProjectionMatrix * Matrix.CreateRotationZ(MathHelper.Pi);
             this._basicEffect.World = Matrix.Identity;
 
             this._basicEffect.VertexColorEnabled = true;

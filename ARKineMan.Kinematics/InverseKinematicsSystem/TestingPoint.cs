@@ -109,7 +109,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             _basicEffect.View                      = cameraViewMatrix;
             // The projection is rotated half a turn about Z, which turns the drawn image upside
             // down on screen.
-            _basicEffect.Projection                = cameraProjectionMatrix*Matrix.CreateRotationZ( 3.1415927f );
+            _basicEffect.Projection                = cameraProjectionMatrix*Matrix.CreateRotationZ( MathHelper.Pi );
             _basicEffect.World                     = Matrix.Identity;
             _basicEffect.VertexColorEnabled        = true;
             _basicEffect.Begin();

@@ -154,6 +154,7 @@ namespace Microsoft.Xna.Framework
 
     public static class MathHelper
     {
+        public const float Pi = MathF.PI;
         public static float ToDegrees(float radians) { return radians * (180f / MathF.PI); }
         public static float ToRadians(float degrees) { return degrees * (MathF.PI / 180f); }
     }
