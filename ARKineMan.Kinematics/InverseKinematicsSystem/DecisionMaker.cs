@@ -42,15 +42,12 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 return AnimationType.NoAnimation;
             }
 
-            Vector3 directionVector = new Vector3();
-            // The new Vector3 above is overwritten at once. Only the normalized forward vector of
-            // the pelvis and torso is used.
-            directionVector = GetDirectionVector(torso, leftPelvisPart, rightPelvisPart);
+            Vector3 directionVector = GetDirectionVector(torso, leftPelvisPart, rightPelvisPart);
 
             
             // The plane through the torso link and its forward offset splits left from right. A
             // non-negative side picks the left arm, otherwise the right arm.
-            if (IsOrientationRight(endPosition, torso.LinkList[0].FirstJoint.WorldPosition,
+            if (IsOnLeftArmSide(endPosition, torso.LinkList[0].FirstJoint.WorldPosition,
                 torso.LinkList[0].SecondJoint.WorldPosition, torso.LinkList[0].SecondJoint.WorldPosition + directionVector))
             {
                 // The order matters: reach, then jump, then bow. The higher bands are tried first,
@@ -86,7 +83,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             
             // Walk only when the target lies within 1 unit of the torso's forward plane and is in
             // front of the body. Otherwise the figure turns first.
-            if(!IsOrientationRight2(endPosition))
+            if(!IsStraightAhead(endPosition))
             {
                 return GetRotatingLeg(endPosition);
             }
@@ -110,7 +107,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             return true;
         }
 
-        private bool IsEndPositionReachable2(Vector3 endPosition, Vector3 rootPosition, float armLength)
+        private bool IsEndPositionWithinArmLength(Vector3 endPosition, Vector3 rootPosition, float armLength)
         {
             Vector3 helpVector = rootPosition - endPosition;
             float lengthHelpVector = helpVector.Length();
@@ -121,38 +118,38 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
 
         /// <summary>
         /// Reach zone: in front of the body plane, within the far plane, between the side planes,
-        /// at or below the plane 15 units under the hands, and strictly above the bow plane. Root
+        /// at or below the plane 15 units above the hands, and strictly above the bow plane. Root
         /// position and arm length are not used.
         /// </summary>
         private bool IsEndPositionReachable(Vector3 endPosition, Vector3 rootPosition, float armLength)
         {
             float Dot = 0;
-            bool flag1 = false;
+            bool belowReachLimit = false;
             Dot = MakeUpperReachablePlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag1 = true;
-            bool flag2 = false;
+            if (Dot <= 0) belowReachLimit = true;
+            bool withinFarPlane = false;
             Dot = MakeFarPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag2 = true;
-            bool flag3 = false;
+            if (Dot <= 0) withinFarPlane = true;
+            bool inFrontOfBody = false;
             Dot = MakeBodyPlane().DotCoordinate(endPosition);
-            if (Dot >= 0) flag3 = true;
-            bool flag4 = false;
+            if (Dot >= 0) inFrontOfBody = true;
+            bool withinLeftPlane = false;
             Dot = MakeLeftPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag4 = true;
-            bool flag5 = false;
+            if (Dot <= 0) withinLeftPlane = true;
+            bool withinRightPlane = false;
             Dot = MakeRightPlane().DotCoordinate(endPosition);
-            if (Dot >= 0) flag5 = true;
-            bool flag6 = false;
+            if (Dot >= 0) withinRightPlane = true;
+            bool aboveHands = false;
             Dot = MakeUpperBowPlane().DotCoordinate(endPosition);
             // The bow plane passes through the hands, so strictly above it excludes points exactly
             // at hand height.
-            if (Dot > 0) flag6 = true;
-            if (!(flag1 && flag2 && flag3 && flag4 && flag5)) return false;
-            if (!flag6) return false;
+            if (Dot > 0) aboveHands = true;
+            if (!(belowReachLimit && withinFarPlane && inFrontOfBody && withinLeftPlane && withinRightPlane)) return false;
+            if (!aboveHands) return false;
             return true;
         }
 
-        private bool IsEndPositionReachableByJumping2(Vector3 endPosition, Vector3 rootPosition, float armLength)
+        private bool IsEndPositionReachableAlongJumpPath(Vector3 endPosition, Vector3 rootPosition, float armLength)
         {
             Vector3 bufferRootPosition = rootPosition;
             for (int i = 0; i < 10; i++)
@@ -174,33 +171,33 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         }
 
         /// <summary>
-        /// Jump zone: the same forward box as reaching, but strictly above the plane 15 units under
+        /// Jump zone: the same forward box as reaching, but strictly above the plane 15 units above
         /// the hands, so it never overlaps the reach zone.
         /// </summary>
         private bool IsEndPositionReachableByJumping(Vector3 endPosition, Vector3 rootPosition, float armLength)
         {
             float Dot = 0;
-            bool flag1 = false;
+            bool withinFarPlane = false;
             Dot = MakeFarPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag1 = true;
-            bool flag2 = false;
+            if (Dot <= 0) withinFarPlane = true;
+            bool inFrontOfBody = false;
             Dot = MakeBodyPlane().DotCoordinate(endPosition);
-            if (Dot >= 0) flag2 = true;
-            bool flag3 = false;
+            if (Dot >= 0) inFrontOfBody = true;
+            bool withinLeftPlane = false;
             Dot = MakeLeftPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag3 = true;
-            bool flag4 = false;
+            if (Dot <= 0) withinLeftPlane = true;
+            bool withinRightPlane = false;
             Dot = MakeRightPlane().DotCoordinate(endPosition);
-            if (Dot >= 0) flag4 = true;
-            bool flag5 = false;
+            if (Dot >= 0) withinRightPlane = true;
+            bool aboveReachLimit = false;
             Dot = MakeUpperReachablePlane().DotCoordinate(endPosition);
-            if (Dot > 0) flag5 = true;
-            if (!(flag1 && flag2 && flag3 && flag4)) return false;
-            if (!flag5) return false;
+            if (Dot > 0) aboveReachLimit = true;
+            if (!(withinFarPlane && inFrontOfBody && withinLeftPlane && withinRightPlane)) return false;
+            if (!aboveReachLimit) return false;
             return true;
         }
 
-        private bool IsEndPositionReachableByBowing2(Vector3 endPosition, Vector3 rootPosition, float armLength)
+        private bool IsEndPositionReachableAlongBowPath(Vector3 endPosition, Vector3 rootPosition, float armLength)
         {
             Vector3 bufferLinkTwoPositionData = _torso.LinkList[0].SecondJoint.WorldPosition;
             Vector3 helpVector = _rightPelvisPart.LinkList[0].SecondJoint.WorldPosition -
@@ -228,23 +225,23 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         private bool IsEndPositionReachableByBowing(Vector3 endPosition, Vector3 rootPosition, float armLength)
         {
             float Dot = 0;
-            bool flag1 = false;
+            bool atOrBelowHands = false;
             Dot = MakeUpperBowPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag1 = true;
-            bool flag2 = false;
+            if (Dot <= 0) atOrBelowHands = true;
+            bool withinFarPlane = false;
             Dot = MakeFarPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag2 = true;
-            bool flag3 = false;
+            if (Dot <= 0) withinFarPlane = true;
+            bool inFrontOfBody = false;
             Dot = MakeBodyPlane().DotCoordinate(endPosition);
-            if (Dot >= 0) flag3 = true;
-            bool flag4 = false;
+            if (Dot >= 0) inFrontOfBody = true;
+            bool withinLeftPlane = false;
             Dot = MakeLeftPlane().DotCoordinate(endPosition);
-            if (Dot <= 0) flag4 = true;
-            bool flag5 = false;
+            if (Dot <= 0) withinLeftPlane = true;
+            bool withinRightPlane = false;
             Dot = MakeRightPlane().DotCoordinate(endPosition);
-            if (Dot >= 0) flag5 = true;
-            if (!(flag1 && flag2 && flag3 && flag4)) return false;
-            if (!flag5) return false;
+            if (Dot >= 0) withinRightPlane = true;
+            if (!(atOrBelowHands && withinFarPlane && inFrontOfBody && withinLeftPlane)) return false;
+            if (!withinRightPlane) return false;
             return true;
         }
 
@@ -318,8 +315,8 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         }
 
         /// <summary>
-        /// Hand plane lowered by 15 units along world Y. This is the line between reaching and
-        /// jumping.
+        /// Hand plane moved 15 units along -Y, which is up in the figure. This is the line between
+        /// reaching and jumping.
         /// </summary>
         private Plane MakeUpperReachablePlane()
         {
@@ -335,7 +332,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             return plane;
         }
 
-        private bool IsOrientationRight(Vector3 endPosition, Vector3 planeFirstDot, Vector3 planeSecondDot, Vector3 planeThirdDot)
+        private bool IsOnLeftArmSide(Vector3 endPosition, Vector3 planeFirstDot, Vector3 planeSecondDot, Vector3 planeThirdDot)
         {
             Plane plane = new Plane(planeFirstDot, planeSecondDot, planeThirdDot);
             float Dot = plane.DotCoordinate(endPosition);
@@ -343,7 +340,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             return false;
         }
 
-        private bool IsOrientationRight3(Vector3 endPosition)
+        private bool IsFacingEndPosition(Vector3 endPosition)
         {
             Vector3 linkPosition = endPosition;
             linkPosition.Y = _torso.LinkList[0].FirstJoint.WorldPosition.Y;
@@ -362,17 +359,15 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         /// True when the target lies within ±1 unit of the vertical plane through the torso and its
         /// forward vector, which means it is straight ahead.
         /// </summary>
-        private bool IsOrientationRight2(Vector3 endPosition)
+        private bool IsStraightAhead(Vector3 endPosition)
         {
-            bool flag = false;
             Plane plane;
             Vector3 firstPosition = _torso.LinkList[0].SecondJoint.WorldPosition;
             Vector3 secondPosition = _torso.LinkList[0].FirstJoint.WorldPosition;
             Vector3 thirdPosition = _torso.LinkList[0].SecondJoint.WorldPosition + CalculateDirectionVector();
             plane = new Plane(firstPosition, secondPosition, thirdPosition);
             float Dot = plane.DotCoordinate(endPosition);
-            if (Dot < 1 && Dot > -1) flag = true;
-            return flag;
+            return Dot < 1 && Dot > -1;
         }
 
         /// <summary>
@@ -389,22 +384,14 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         }
         private bool EndPositionInWorkArea(Vector3 endPosition)
         {
-            float Dot = 0;
-            float Dot2 = 0;
-            float Dot3 = 0;
-            float Dot4 = 0;
-            float Dot5 = 0;
-            float Dot6 = 0;
             return false;
         }
 
         private bool IsInFrontOf(Vector3 endPosition)
         {
-            bool flag = false;
             Plane plane = MakeBodyPlane();
             float Dot = plane.DotCoordinate(endPosition);
-            if (Dot >= 0) flag = true;
-            return flag;
+            return Dot >= 0;
         }
 
         /// <summary>
