@@ -87,11 +87,11 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
             // use builders that avoid that axis.
             if (Vector3.Cross(FirstJoint.WorldPosition - SecondJoint.WorldPosition, Vector3.UnitX) == Vector3.Zero)
             {
-                MakeSecondaryDrawPoints2();
+                MakeSecondaryDrawPointsForLinkAlongX();
             }
             else if (Vector3.Cross(FirstJoint.WorldPosition - SecondJoint.WorldPosition, Vector3.UnitZ) == Vector3.Zero)
             {
-                MakeSecondaryDrawPoints3();
+                MakeSecondaryDrawPointsForLinkAlongZ();
             }
             else
             {
@@ -147,7 +147,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
             RotateFirstJoint(rotationAngle, rotationAxis);
             SecondJoint.RelativePosition = SecondJoint.WorldPosition - FirstJoint.WorldPosition;
             // Rotate second draw points
-            RotateSecondaryDrawPoints2(rotationAngle, rotationAxis);
+            RotateSecondaryDrawPointsAroundSecondJoint(rotationAngle, rotationAxis);
 
         }
 
@@ -198,7 +198,6 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
             SecondaryDrawPoints = new List<Vector3>();
             Vector3 transformedPoint;
             // Front of first joint
-            transformedPoint = new Vector3();
             // Each point is the link direction tilted by π/16 rad (11.25°), then cut to 30% of its
             // length and measured from the first joint. The add and subtract of FirstJoint cancel,
             // so each point is FirstJoint + 0.3 × the rotated offset. Example: a link of length 10
@@ -246,7 +245,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
         /// Used when the link lies along X, where turning about Right or Left would change nothing;
         /// Down and Up (the Y axis) take their place.
         /// </summary>
-        private void MakeSecondaryDrawPoints2()
+        private void MakeSecondaryDrawPointsForLinkAlongX()
         {
             SecondaryDrawPoints = new List<Vector3>();
             // Front of first joint
@@ -270,7 +269,6 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
             SecondaryDrawPoints.Add(transformedPoint);
 
             // Back of first joint
-            transformedPoint = new Vector3();
             transformedPoint = Vector3.Transform(SecondJoint.WorldPosition - FirstJoint.WorldPosition,
                 Quaternion.CreateFromAxisAngle(Vector3.Down, 0.19634955f)) + FirstJoint.WorldPosition;
 
@@ -296,7 +294,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
         /// X and Y axes are used. The point order here differs from the other two builders, so code
         /// that reads points by index sees a different layout.
         /// </summary>
-        private void MakeSecondaryDrawPoints3()
+        private void MakeSecondaryDrawPointsForLinkAlongZ()
         {
             SecondaryDrawPoints = new List<Vector3>();
 
@@ -325,7 +323,6 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
 
 
             // Back of first joint
-            transformedPoint = new Vector3();
             transformedPoint = Vector3.Transform(SecondJoint.WorldPosition - FirstJoint.WorldPosition,
                 Quaternion.CreateFromAxisAngle(Vector3.Down, 0.19634955f)) + FirstJoint.WorldPosition;
 
@@ -387,7 +384,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsDataTypes
         /// </summary>
         /// <param name="rotationAngle"> Angle of rotation </param>
         /// <param name="rotationAxis"> Axis of rotationAngle </param>
-        private void RotateSecondaryDrawPoints2(float rotationAngle, Vector3 rotationAxis)
+        private void RotateSecondaryDrawPointsAroundSecondJoint(float rotationAngle, Vector3 rotationAxis)
         {
             for (int i = 0; i < SecondaryDrawPoints.Count; i++)
             {

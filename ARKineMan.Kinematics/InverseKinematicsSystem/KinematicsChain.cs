@@ -31,7 +31,6 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
 
         public KinematicsChain(List<Link> linkList)
         {
-            LinkList = new List<Link>();
             // This keeps the caller's list itself, not a copy, so later changes to it show up in
             // the chain.
             LinkList = linkList;
