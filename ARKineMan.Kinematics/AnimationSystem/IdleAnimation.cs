@@ -155,7 +155,6 @@ internal static class IdleAnimation
             _torso.LinkList[0].FirstJoint.WorldPosition - _torso.LinkList[0].SecondJoint.WorldPosition,
             Vector3.UnitY);
         var rotationAxis = GetTorsoRotationAxis(_leftPelvisPart, _rightPelvisPart);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         // This turns by the whole remaining angle in one step.
         _torso.LinkList[0].RotateLinkAndItsChildren(rotationAngle, rotationAxis);
     }
@@ -171,7 +170,7 @@ internal static class IdleAnimation
         else return false;
     }
 
-    private static void ReturnLeftLegToNeutralPosition1()
+    private static void SwingLeftLegTowardTorsoPlane()
     {
         var p1 = _leftPelvisPart.LinkList[0].SecondJoint.WorldPosition;
         var p2 = _rightPelvisPart.LinkList[0].SecondJoint.WorldPosition;
@@ -191,7 +190,6 @@ internal static class IdleAnimation
         // IsLegInIdlePosition, and it is compared with up.
         axis.Normalize();
         var rotationAngle = GetRotationAngle(axis, Vector3.UnitY);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         // The cross product is zero when the leg lies along the vertical axis, and normalizing a
         // zero vector yields NaN components.
         var rotationAxis = Vector3.Cross(axis, Vector3.UnitY);
@@ -202,7 +200,7 @@ internal static class IdleAnimation
     }
 
 
-    private static void ReturnRightLegToNeutralPosition1()
+    private static void SwingRightLegTowardTorsoPlane()
     {
         var p1 = _leftPelvisPart.LinkList[0].SecondJoint.WorldPosition;
         var p2 = _rightPelvisPart.LinkList[0].SecondJoint.WorldPosition;
@@ -220,7 +218,6 @@ internal static class IdleAnimation
         var axis = _rightLeg.LinkList[0].SecondJoint.WorldPosition - _rightLeg.LinkList[0].FirstJoint.WorldPosition;
         axis.Normalize();
         var rotationAngle = GetRotationAngle(axis, Vector3.UnitY);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         var rotationAxis = Vector3.Cross(axis, Vector3.UnitY);
         rotationAxis.Normalize();
         _rightLeg.LinkList[0].RotateLinkAndItsChildren(rotationAngle / 16, rotationAxis);
@@ -305,7 +302,6 @@ internal static class IdleAnimation
     {
         var axis = arm.LinkList[1].SecondJoint.WorldPosition - arm.LinkList[1].FirstJoint.WorldPosition;
         var rotationAngle = GetRotationAngle(axis, Vector3.Up);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         var rotationAxis = Vector3.Cross(axis, Vector3.Up);
         rotationAxis.Normalize();
         arm.LinkList[1].RotateLinkAndItsChildren(rotationAngle / 2, rotationAxis);
@@ -319,7 +315,6 @@ internal static class IdleAnimation
     {
         var axis = arm.LinkList[2].SecondJoint.WorldPosition - arm.LinkList[2].FirstJoint.WorldPosition;
         var rotationAngle = GetRotationAngle(axis, Vector3.Up);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         var rotationAxis = Vector3.Cross(axis, Vector3.Up);
         rotationAxis.Normalize();
         arm.LinkList[2].RotateLinkAndItsChildren(rotationAngle / 2, rotationAxis);
@@ -333,7 +328,6 @@ internal static class IdleAnimation
     {
         var axis = arm.LinkList[0].SecondJoint.WorldPosition - arm.LinkList[0].FirstJoint.WorldPosition;
         var rotationAngle = GetRotationAngle(axis, Vector3.Up);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         var rotationAxis = Vector3.Cross(axis, Vector3.Up);
         rotationAxis.Normalize();
         // This turns by the full remaining angle, so it should finish the link in one step.
@@ -344,7 +338,6 @@ internal static class IdleAnimation
     {
         var axis = arm.LinkList[1].SecondJoint.WorldPosition - arm.LinkList[1].FirstJoint.WorldPosition;
         var rotationAngle = GetRotationAngle(axis, Vector3.Up);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         var rotationAxis = Vector3.Cross(axis, Vector3.Up);
         rotationAxis.Normalize();
         arm.LinkList[1].RotateLinkAndItsChildren(rotationAngle, rotationAxis);
@@ -354,7 +347,6 @@ internal static class IdleAnimation
     {
         var axis = arm.LinkList[2].SecondJoint.WorldPosition - arm.LinkList[2].FirstJoint.WorldPosition;
         var rotationAngle = GetRotationAngle(axis, Vector3.Up);
-        var degrees = MathHelper.ToDegrees(rotationAngle);
         var rotationAxis = Vector3.Cross(axis, Vector3.Up);
         rotationAxis.Normalize();
         arm.LinkList[2].RotateLinkAndItsChildren(rotationAngle, rotationAxis);

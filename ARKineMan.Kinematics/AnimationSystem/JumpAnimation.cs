@@ -13,7 +13,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
         private static KinematicsChain _rightPelvisPart;
 
         //legs
-        private static KinematicsChain _leftleg;
+        private static KinematicsChain _leftLeg;
         private static KinematicsChain _rightLeg;
         private static KinematicsChain _head;
 
@@ -27,7 +27,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
         private static int _inTheAirIndex = 0;
 
         public static AnimationState Animate(KinematicsChain torso, KinematicsChain leftPelvisPart, 
-            KinematicsChain rightPelvisPart, KinematicsChain leftleg, KinematicsChain rightLeg, KinematicsChain head, Vector3 endPosition)
+            KinematicsChain rightPelvisPart, KinematicsChain leftLeg, KinematicsChain rightLeg, KinematicsChain head, Vector3 endPosition)
         {
             _torso = torso;
         
@@ -36,7 +36,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             
 
             _rightLeg = rightLeg;
-            _leftleg = leftleg;
+            _leftLeg = leftLeg;
             _head = head;
 
 
@@ -55,7 +55,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 // The lower legs turn first so the knee height can be measured before and after;
                 // the upper body then follows that change.
                 RotateLowerLegToNewPoint(_rightLeg, 2.0f);
-                RotateLowerLegToNewPoint(_leftleg, 2.0f);
+                RotateLowerLegToNewPoint(_leftLeg, 2.0f);
 
                 var nextPos = _rightLeg.LinkList[1].FirstJoint.WorldPosition;
                 Vector3 translationVector = new Vector3(0, nextPos.Y - prevPos.Y, 0);
@@ -63,7 +63,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 TranslateUpperBody(translationVector * 2);
 
                 RotateUpperLegToNewPoint(_rightLeg, 2.0f);
-                RotateUpperLegToNewPoint(_leftleg, 2.0f);
+                RotateUpperLegToNewPoint(_leftLeg, 2.0f);
 
                 float angle = GetRotationAngle(_rightLeg.LinkList[1].SecondJoint.WorldPosition - _rightLeg.LinkList[1].FirstJoint.WorldPosition, Vector3.UnitY);
 
@@ -81,7 +81,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 var prevPos = _rightLeg.LinkList[1].FirstJoint.WorldPosition;
 
                 RotateLowerLegToNewPoint(_rightLeg, -5.0f);
-                RotateLowerLegToNewPoint(_leftleg, -5.0f);
+                RotateLowerLegToNewPoint(_leftLeg, -5.0f);
 
                 var nextPos = _rightLeg.LinkList[1].FirstJoint.WorldPosition;
                 Vector3 translationVector = new Vector3(0, nextPos.Y - prevPos.Y, 0);
@@ -89,7 +89,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 TranslateUpperBody(translationVector * 2);
 
                 RotateUpperLegToNewPoint(_rightLeg, -5.0f);
-                RotateUpperLegToNewPoint(_leftleg, -5.0f);
+                RotateUpperLegToNewPoint(_leftLeg, -5.0f);
 
 
                 float angle = GetRotationAngle(_rightLeg.LinkList[1].SecondJoint.WorldPosition - _rightLeg.LinkList[1].FirstJoint.WorldPosition, Vector3.UnitY);
@@ -170,15 +170,15 @@ namespace ARKineMan.Kinematics.AnimationSystem
 
         private static void RotateLowerLegToNewPoint(KinematicsChain leg, float angle)
         {
-            Vector3 rotationAxis;
+            Vector3 footDirection;
             // The foot link direction crossed with Y gives a sideways axis, so the shin bends in
             // the plane of the foot.
-            rotationAxis = leg.LinkList[2].SecondJoint.WorldPosition - leg.LinkList[2].FirstJoint.WorldPosition;
-            rotationAxis.Normalize();
+            footDirection = leg.LinkList[2].SecondJoint.WorldPosition - leg.LinkList[2].FirstJoint.WorldPosition;
+            footDirection.Normalize();
 
-            Vector3 A = Vector3.Cross(rotationAxis, Vector3.UnitY); // axis of rotation
+            Vector3 rotationAxis = Vector3.Cross(footDirection, Vector3.UnitY); // axis of rotation
             
-            leg.LinkList[1].RotateAroundSecondJoint(MathHelper.ToRadians(angle), A);
+            leg.LinkList[1].RotateAroundSecondJoint(MathHelper.ToRadians(angle), rotationAxis);
         }
 
         private static float GetRotationAngle(Vector3 firstVector, Vector3 secondVector)
@@ -201,7 +201,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             _leftPelvisPart.LinkList[0].Translate(translationVector);
             _rightPelvisPart.LinkList[0].Translate(translationVector);
 
-            _leftleg.LinkList[0].Translate(translationVector);
+            _leftLeg.LinkList[0].Translate(translationVector);
             _rightLeg.LinkList[0].Translate(translationVector);
 
             
@@ -220,7 +220,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
         private static void TranslateLowerBody(Vector3 translationVector)
         {
           // The whole leg from the knee down moves along with the upper body during flight.
-          _leftleg.LinkList[1].TranslateWithChildren(translationVector);
+          _leftLeg.LinkList[1].TranslateWithChildren(translationVector);
           _rightLeg.LinkList[1].TranslateWithChildren(translationVector);
             
         }
