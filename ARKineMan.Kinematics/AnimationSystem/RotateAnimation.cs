@@ -124,7 +124,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
         /// Variant of RotateOnLeftLeg with a half-degree leg step, in which Timeout2 falls through
         /// to the finish check once _endAnimation is set. Animate never calls it.
         /// </summary>
-        private static AnimationState RotateOnLeftLeg2()
+        private static AnimationState RotateOnLeftLegInHalfDegreeSteps()
         {
             switch (_rotAnimationStage) 
             {
@@ -213,7 +213,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 case RotateAnimationStage.RotateLeg:
                     try
                     {
-                        // RotateLeg throws GoalReached once the thigh faces the target. That
+                        // RotateLeg throws GoalReached once the foot faces the target. That
                         // exception is the only way _endAnimation becomes true here, so the next
                         // body pivot is the last one.
                         RotateLeg(1f, _leftLeg);
@@ -479,7 +479,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
 
 
         /// <summary>
-        /// True when the facing direction is within 2.7 degrees of the thigh direction, or when the
+        /// True when the facing direction is within 2.7 degrees of the foot direction, or when the
         /// angle has started to grow again, meaning the pivot overshot. An overshoot also resets
         /// the last-angle marker to 9999.
         /// </summary>
@@ -487,8 +487,8 @@ namespace ARKineMan.Kinematics.AnimationSystem
         {
             Vector3 directionVector = CalculateDirectionVector();
 
-            Vector3 vectorToEndPosition = leg.LinkList[2].SecondJoint.WorldPosition - leg.LinkList[2].FirstJoint.WorldPosition;
-            float rotationAngle = MathHelper.ToDegrees(GetRotationAngle(directionVector, vectorToEndPosition));
+            Vector3 footVector = leg.LinkList[2].SecondJoint.WorldPosition - leg.LinkList[2].FirstJoint.WorldPosition;
+            float rotationAngle = MathHelper.ToDegrees(GetRotationAngle(directionVector, footVector));
             if (_tempLastAngle == 9999f)
                 _tempLastAngle = rotationAngle;
 
@@ -512,25 +512,25 @@ namespace ARKineMan.Kinematics.AnimationSystem
         /// </summary>
         private static Vector3 CalculateDirectionVector()
         {
-            Vector3 leftToRight = _leftPelvisPart.LinkList[0].SecondJoint.WorldPosition - _rightPelvisPart.LinkList[0].SecondJoint.WorldPosition;
+            Vector3 rightToLeft = _leftPelvisPart.LinkList[0].SecondJoint.WorldPosition - _rightPelvisPart.LinkList[0].SecondJoint.WorldPosition;
             Vector3 bottomToTop = _torso.LinkList[0].SecondJoint.WorldPosition - _torso.LinkList[0].FirstJoint.WorldPosition;
-            Vector3 directionVector = Vector3.Cross(leftToRight, bottomToTop);
+            Vector3 directionVector = Vector3.Cross(rightToLeft, bottomToTop);
             directionVector.Normalize();
             return directionVector;
         }
 
         /// <summary>
-        /// Compares the reversed thigh vector with the vector from the target to the hip joint. The
+        /// Compares the reversed foot vector with the vector from the target to the hip joint. The
         /// threshold is 1.7 degrees.
         /// </summary>
         private static bool IsLegAlignedWithGoal(KinematicsChain leg)
         {
-            //Hip direction vector
-            Vector3 reverseThighVector = - (leg.LinkList[2].SecondJoint.WorldPosition - leg.LinkList[2].FirstJoint.WorldPosition);
+            //Foot direction vector
+            Vector3 reverseFootVector = - (leg.LinkList[2].SecondJoint.WorldPosition - leg.LinkList[2].FirstJoint.WorldPosition);
 
             Vector3 vectorToEndPosition = leg.LinkList[2].SecondJoint.WorldPosition - _endPosition;
             vectorToEndPosition.Y = leg.LinkList[2].SecondJoint.WorldPosition.Y;
-            float rotationAngle = MathHelper.ToDegrees(GetRotationAngle(reverseThighVector, vectorToEndPosition));
+            float rotationAngle = MathHelper.ToDegrees(GetRotationAngle(reverseFootVector, vectorToEndPosition));
 
             if (rotationAngle < 1.7f)
                 return true;

@@ -39,9 +39,7 @@ namespace ARKineMan.Kinematics.AnimationSystem
             _rightPelvisPart  = rightPelvisPart;
             // The turn axis is the negated unit Y, i.e. straight down, so a positive angle turns
             // the body the opposite way to a positive turn about +Y.
-            Vector3 rotationAxis = Vector3.UnitY;
-            rotationAxis      = -rotationAxis;
-            rotationAxis.Normalize();
+            Vector3 rotationAxis = -Vector3.UnitY;
            
             // вычислить начальный direction вектор
             directionVector = GetDirectionVector();
@@ -80,8 +78,8 @@ namespace ARKineMan.Kinematics.AnimationSystem
                 Vector3 currentDirectionVector           = GetDirectionVector();
 
                 // вычислить угол. Тот же способ что выше
-                float _angleInDegrees                    = GetRotationAngle( currentDirectionVector, unitVectorToEndPosition );
-                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( _angleInDegrees );
+                float currentAngle                       = GetRotationAngle( currentDirectionVector, unitVectorToEndPosition );
+                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( currentAngle );
 
                 // проверка на завершение поворота
                 if ( rotationAngleInDegreesCurrent < 14 )
@@ -101,8 +99,8 @@ namespace ARKineMan.Kinematics.AnimationSystem
 
                 Vector3 currentDirectionVector = GetDirectionVector();
 
-                float _angleInDegrees = GetRotationAngle( currentDirectionVector, unitVectorToEndPosition );
-                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( _angleInDegrees );
+                float currentAngle = GetRotationAngle( currentDirectionVector, unitVectorToEndPosition );
+                float rotationAngleInDegreesCurrent = MathHelper.ToDegrees( currentAngle );
 
                 if ( rotationAngleInDegreesCurrent < 14 )
                 {
@@ -179,16 +177,15 @@ namespace ARKineMan.Kinematics.AnimationSystem
         {
             // The angle is measured again from the current pose, so this single turn covers
             // whatever remains after the stepwise turns.
-            Vector3 _vectorToEndPosition    = GetVectorToEndPosition( endPosition );
-            Vector3 _directionVector        = GetDirectionVector();
+            Vector3 vectorToEndPosition     = GetVectorToEndPosition( endPosition );
+            Vector3 directionVector         = GetDirectionVector();
 
-            float _angle                    = GetRotationAngle( _directionVector, _vectorToEndPosition );
-            float angleInDegrees            = MathHelper.ToDegrees( _angle );
+            float angle                     = GetRotationAngle( directionVector, vectorToEndPosition );
 
             if (side=="left")
-                RotateBody( _angle, -Vector3.UnitY );
+                RotateBody( angle, -Vector3.UnitY );
             if (side=="right")
-                RotateBody( -_angle, -Vector3.UnitY );
+                RotateBody( -angle, -Vector3.UnitY );
         }
 
         private static Boolean _animationStarted = false;
