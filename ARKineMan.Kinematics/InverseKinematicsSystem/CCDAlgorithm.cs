@@ -112,20 +112,20 @@ internal class CCDAlgorithm
         }
         else
         {
-            Vector3 endPointLink00 = _endJointPosition - newLink.FirstJoint.WorldPosition;
-            var goalPointLink00 = _goalPosition - newLink.FirstJoint.WorldPosition;
-            var angle = GetRotationAngle(endPointLink00, goalPointLink00);
-            var r = MathHelper.ToDegrees(angle);
+            Vector3 linkToEndJoint = _endJointPosition - newLink.FirstJoint.WorldPosition;
+            var linkToGoal = _goalPosition - newLink.FirstJoint.WorldPosition;
+            var angle = GetRotationAngle(linkToEndJoint, linkToGoal);
+            var angleInDegrees = MathHelper.ToDegrees(angle);
             // The comparison needs an exact 0 or 180 degrees; the cross product would be zero
             // there and give no usable axis, so this link stays and its parent takes the step.
-            if (r == 0 || r == 180)
+            if (angleInDegrees == 0 || angleInDegrees == 180)
             {
                 _endAlgorithm = true;
                 if (newLink.Type != LinkType.Root) CalculateNewLinkPosition(newLink.ParentLink);
             }
             else
             {
-                Vector3 axis = Vector3.Cross(endPointLink00, goalPointLink00);
+                Vector3 axis = Vector3.Cross(linkToEndJoint, linkToGoal);
                 axis.Normalize();
                 // Each link turns only a quarter of its angle per step, so the chain creeps toward
                 // the goal over many frames.
