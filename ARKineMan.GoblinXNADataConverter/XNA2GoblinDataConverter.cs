@@ -158,8 +158,7 @@ namespace ARKineMan.GoblinXNADataConverter {
             VertexPositionNormal returnValue = new VertexPositionNormal();
             // (x, y, z) becomes (x, z, -y). For example, (1, 2, 3) becomes (1, 3, -2). The normal
             // turns the same way, so it stays on its triangle.
-            Vector3 newPos = new Vector3(vertex.Position.X, vertex.Position.Z, -vertex.Position.Y);
-            returnValue.Position = newPos;
+            returnValue.Position = new Vector3(vertex.Position.X, vertex.Position.Z, -vertex.Position.Y);
             returnValue.Normal = new Vector3(vertex.Normal.X, vertex.Normal.Z, -vertex.Normal.Y);
             return returnValue;
         }

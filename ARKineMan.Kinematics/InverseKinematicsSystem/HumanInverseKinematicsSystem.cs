@@ -126,21 +126,21 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             // A new action is chosen only when nothing is playing and the current target is not
             // yet reached. Otherwise the stored type keeps playing, so an action runs to
             // completion and is not re-decided every frame.
-            AnimationType t = AnimationType.NoAnimation;
+            AnimationType animationType = AnimationType.NoAnimation;
             if (_animaState == AnimationState.NoAnimation && !HumanInverseKinematicsSystem._reached)
             {
-                t = _decisionMaker.ChooseAction(_torsoKinematicChain, _leftArmKinematicChain, _rightArmKinematicChain, _leftPelvisPartKinematicChain, _rightPelvisPartKinematicChain, endPosition);
-                this._animaType = t;
+                animationType = _decisionMaker.ChooseAction(_torsoKinematicChain, _leftArmKinematicChain, _rightArmKinematicChain, _leftPelvisPartKinematicChain, _rightPelvisPartKinematicChain, endPosition);
+                this._animaType = animationType;
                 // Choosing a real action marks the figure as out of its idle pose. The NoAnimation
                 // branch below sets the flag back.
-                if (t != AnimationType.NoAnimation) _inIdlePosition = false;
+                if (animationType != AnimationType.NoAnimation) _inIdlePosition = false;
             }
             else 
             {
-                t = this._animaType;
+                animationType = this._animaType;
             }
 
-            switch (t)
+            switch (animationType)
             {
                 case AnimationType.BowRightHand:
                     {
@@ -972,7 +972,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
         /// <param name="vAll">Vertices to upload.</param>
         private void SetupDrawData(VertexPositionColor[] vAll)
         {
-            var device = this._graphicsDeviceManager;
+            var manager = this._graphicsDeviceManager;
             var world = Matrix.CreateTranslation(this._graphicsDevice.Viewport.Width / 2, this._graphicsDevice.Viewport.Height / 2, 0);
             var view = Matrix.CreateLookAt(new Vector3(0, 0, 1), Vector3.Zero, Vector3.Up);
             // Top is passed as the viewport height and bottom as 0, so screen Y grows downward as
@@ -991,7 +991,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             for (int i = 0; i < vAll.Length; i++)
                 vAll[i].Color = this._color;
 
-            this._basicEffect = new BasicEffect(device.GraphicsDevice, null);
+            this._basicEffect = new BasicEffect(manager.GraphicsDevice, null);
             this._basicEffect.Alpha = 1.0f;
             this._basicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
             this._basicEffect.SpecularColor = new Vector3(0.25f, 0.25f, 0.25f);
@@ -1013,13 +1013,13 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             this._basicEffect.Projection = projection;
 
             this._vertexBuffer = new VertexBuffer(
-                device.GraphicsDevice, 
+                manager.GraphicsDevice, 
                 VertexPositionColor.SizeInBytes * vAll.Length, 
                 BufferUsage.None);
             this._vertexBuffer.SetData<VertexPositionColor>(vAll);
-            this._vertexDeclaration = new VertexDeclaration(device.GraphicsDevice, VertexPositionColor.VertexElements);
-            device.GraphicsDevice.VertexDeclaration = this._vertexDeclaration;
-            device.GraphicsDevice.Vertices[0].SetSource(this._vertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
+            this._vertexDeclaration = new VertexDeclaration(manager.GraphicsDevice, VertexPositionColor.VertexElements);
+            manager.GraphicsDevice.VertexDeclaration = this._vertexDeclaration;
+            manager.GraphicsDevice.Vertices[0].SetSource(this._vertexBuffer, 0, VertexPositionNormalTexture.SizeInBytes);
         }
         #endregion
         #region making skelet
@@ -1040,7 +1040,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                    LinkType.Root);
 
                 //get whole kinematic chains
-                Link newLink = new Link();
+                Link newLink;
 
                 //make left shoulder
                 newLink = this._leftShoulderKinematicChain.GetRootLink();
@@ -1088,7 +1088,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                    new Vector3(0, 40 / _scalingFactor, 0),
                    LinkType.Root);
 
-                Link link2 = new Link(
+                Link middleLink = new Link(
                    new Vector3(-30 / _scalingFactor, -180 / _scalingFactor, 0),
                    new Vector3(-30 / _scalingFactor, -140 / _scalingFactor, 0),
                    new Vector3(0, 0, 0),
@@ -1107,17 +1107,17 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                 // Parent and child references are set both ways. The end link gets null children,
                 // marking the tip of the chain.
                 root.ParentLink = null;
-                root.ChildrenLinks.Add(link2);
-                link2.ParentLink = root;
-                link2.ChildrenLinks.Add(endLink);
-                endLink.ParentLink = link2;
+                root.ChildrenLinks.Add(middleLink);
+                middleLink.ParentLink = root;
+                middleLink.ChildrenLinks.Add(endLink);
+                endLink.ParentLink = middleLink;
                 endLink.ChildrenLinks = null;
 
                 // The list order root, middle, end is the order the vertex export and drawing
                 // walk.
                 List<Link> linkList = new List<Link>();
                 linkList.Add(root);
-                linkList.Add(link2);
+                linkList.Add(middleLink);
                 linkList.Add(endLink);
 
                 this._leftArmKinematicChain = new KinematicsChain(linkList);
@@ -1143,7 +1143,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                    new Vector3(0, 40 / _scalingFactor, 0),
                    LinkType.Root);
 
-                Link link2 = new Link(
+                Link middleLink = new Link(
                    new Vector3(30 / _scalingFactor, -180 / _scalingFactor, 0),
                    new Vector3(30 / _scalingFactor, -140 / _scalingFactor, 0),
                    new Vector3(0, 0, 0),
@@ -1158,15 +1158,15 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
                    LinkType.End);
 
                 root.ParentLink = null;
-                root.ChildrenLinks.Add(link2);
-                link2.ParentLink = root;
-                link2.ChildrenLinks.Add(endLink);
-                endLink.ParentLink = link2;
+                root.ChildrenLinks.Add(middleLink);
+                middleLink.ParentLink = root;
+                middleLink.ChildrenLinks.Add(endLink);
+                endLink.ParentLink = middleLink;
                 endLink.ChildrenLinks = null;
 
                 List<Link> linkList = new List<Link>();
                 linkList.Add(root);
-                linkList.Add(link2);
+                linkList.Add(middleLink);
                 linkList.Add(endLink);
 
                 this._rightArmKinematicChain = new KinematicsChain(linkList);
