@@ -993,7 +993,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
 
             this._basicEffect = new BasicEffect(manager.GraphicsDevice, null);
             this._basicEffect.Alpha = 1.0f;
-            this._basicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
+            this._basicEffect.DiffuseColor = Vector3.One;
             this._basicEffect.SpecularColor = new Vector3(0.25f, 0.25f, 0.25f);
             this._basicEffect.SpecularPower = 5.0f;
             this._basicEffect.AmbientLightColor = new Vector3(0.75f, 0.75f, 0.75f);

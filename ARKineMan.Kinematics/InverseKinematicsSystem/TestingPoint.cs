@@ -186,7 +186,7 @@ namespace ARKineMan.Kinematics.InverseKinematicsSystem
             _basicEffect.Alpha                     = 1.0f;
             // Vertex colours are switched on in Draw, and the lines come from the colour set on
             // each vertex, which the white diffuse colour leaves as it is.
-            _basicEffect.DiffuseColor              = new Vector3( 1, 1, 1 );
+            _basicEffect.DiffuseColor              = Vector3.One;
             _basicEffect.SpecularColor             = new Vector3( 0.25f, 0.25f, 0.25f );
             _basicEffect.SpecularPower             = 5.0f;
             _basicEffect.AmbientLightColor         = new Vector3( 0.75f, 0.75f, 0.75f );
