@@ -182,7 +182,7 @@ public class KinematicsTests
     [Fact]
     public void IdleAnimation_BringsATorsoLeaningBackUpright()
     {
-        Link torso = new Link(new Vector3(0, -12, 0), new Vector3(0, -22, 0), Vector3.Zero, new Vector3(0, -10, 0), LinkType.Root);
+        Link torso = Chain(new Vector3(0, -12, 0), new Vector3(0, -22, 0)).LinkList[0];
         // Leaning back, the other way from a bow.
         torso.RotateLinkAndItsChildren(MathHelper.ToRadians(20), Vector3.UnitX);
         KinematicsChain leftPelvis = Chain(new Vector3(0, -12, 0), new Vector3(-2, -12, 0));
@@ -200,7 +200,7 @@ public class KinematicsTests
     [Fact]
     public void RotateAroundSecondJoint_KeepsTheNewDirectionForLaterTurns()
     {
-        Link link = new Link(Vector3.Zero, new Vector3(0, 4, 0), Vector3.Zero, new Vector3(0, 4, 0), LinkType.Root);
+        Link link = Chain(Vector3.Zero, new Vector3(0, 4, 0)).LinkList[0];
 
         link.RotateAroundSecondJoint(MathHelper.ToRadians(90), Vector3.UnitZ);
         link.RotateLinkAndItsChildren(0, Vector3.UnitZ);
